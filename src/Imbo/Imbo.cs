@@ -16,6 +16,7 @@ namespace Imbo
     /// .Net managed applications and AddIns. The mdlDesc is the native MicroStation 
     /// object that represents the .NET AddIn assembly.
     /// </summary>
+    [AddIn(MdlTaskID = "IMBO", KeyinTree = "commands.xml")]
     public class Imbo : AddIn
     {
         private static Imbo s_instance;

@@ -36,13 +36,13 @@ public class JobTests
         Timer timer = new Timer { Interval = 100 };
         timer.Tick += (s, e) =>
         {
-            foreach (Form window in Application.OpenForms.Cast<Form>().ToArray())
-            {
-                timer.Stop();
-                // Mono's message box draws its text itself and keeps it in this field.
-                output.WriteLine(window.Text + ": " + window.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(window));
-                Find(window, button).PerformClick();
-            }
+            Form window = Application.OpenForms.Cast<Form>().FirstOrDefault();
+            if (window == null)
+                return;
+            timer.Stop();
+            // Mono's message box draws its text itself and keeps it in this field.
+            output.WriteLine(window.Text + ": " + window.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(window));
+            Find(window, button).PerformClick();
         };
         Console.SetOut(output);
         timer.Start();

@@ -147,7 +147,7 @@ public class JobTests
     [Fact]
     public void BadLineOffersTheProtocolWhereNoGoesOnAndYesStops()
     {
-        File.WriteAllText(pointsFile, "1 10 20 30\nbad line\n3 11 21 31\n");
+        File.WriteAllText(pointsFile, "1 10 20 30\nbad line\n3 11 21 31\n\n");
         Nacitanie.vstupny_subor = pointsFile;
         string protocolFile = Path.Combine(Path.GetTempPath(), "Imbo.txt");
         File.Delete(protocolFile);
@@ -155,7 +155,7 @@ public class JobTests
 
         Assert.Contains("Import prerušený: Pri načítaní bodov boli zaznamenané chyby.", Run(() => goesOn = Nacitanie.NacitajBody(), "No"));
         Assert.True(goesOn);
-        Assert.Equal(3, Nacitanie.body.Count);
+        Assert.Equal(new long[] { 1, 3 }, Nacitanie.body.Select(bod => bod.Cislo));
         Assert.False(File.Exists(protocolFile));
 
         Run(() => goesOn = Nacitanie.NacitajBody(), "Yes");

@@ -64,8 +64,7 @@ namespace Imbo
 
         public static bool NacitajBody()
         {
-            // The list is rebuilt on every call. A line that fails to parse is still added,
-            // holding whatever fields were parsed before the failure.
+            // The list is rebuilt on every call. A line that fails to parse is only logged.
             body = new List<Bod>();
             string[] riadky = File.ReadAllLines(vstupny_subor);
             StringBuilder sb = new StringBuilder();
@@ -77,10 +76,11 @@ namespace Imbo
                 Bod bod = new Bod();
                 if (!bod.NacitajRiadok(riadok))
                     sb.AppendLine(string.Format("Chyba zaznamenaná v riadku č. {0}: {1}", c, riadok));
-                body.Add(bod);
+                else
+                    body.Add(bod);
             }
             // The import stops only if the user chooses to see the log. Answering No continues
-            // with every line, including the failed ones.
+            // with the lines that parsed.
             if (sb.Length > 0)
             {
                 if (MessageBox.Show("Pri načítaní bodov boli zaznamenané chyby.\r\nZobraziť protokol?", "Import prerušený", MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes)

@@ -95,7 +95,7 @@ namespace Bentley.DgnPlatformNET
         public static string GetVariable(string name) => Environment.GetEnvironmentVariable(name);
     }
 
-    public enum OutputMessagePriority { Info }
+    public enum OutputMessagePriority { Info, Error }
 
     public enum OutputMessageAlert { None, Dialog }
 

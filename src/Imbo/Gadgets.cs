@@ -17,11 +17,11 @@ namespace Imbo
             {
                 return false;
             }
-            Process proc = new Process
+            using (Process proc = new Process
             {
                 StartInfo = { FileName = "notepad.exe", Arguments = file }
-            };
-            return (proc.Start());
+            })
+                return (proc.Start());
         }
 
         public static void NotepadInfo(string content)

@@ -73,8 +73,9 @@ namespace Imbo
                 }
                 Vykreslenie.VykresliBody(Nacitanie.body, dXY, TrialMode);
             }
-            catch
+            catch (Exception ex)
             {
+                NotificationManager.OutputMessage(new NotifyMessageDetails(OutputMessagePriority.Error, "IMBO: import zlyhal: " + ex.Message));
                 return;
             }
         }

@@ -61,7 +61,6 @@ namespace Imbo
                     break;
                 }
             }
-            // The count includes lines that failed to parse, since those are in the list too.
             NotificationManager.OutputMessage(new NotifyMessageDetails(OutputMessagePriority.Info, string.Format("IMBO: počet naimportovaných bodov je {0}", pocet_bodov)));
 
             return true;
@@ -232,6 +231,7 @@ namespace Imbo
             catch (Exception ex)
             {
                 string exString = ex.Message;
+                NotificationManager.OutputMessage(new NotifyMessageDetails(OutputMessagePriority.Error, string.Format("IMBO: bod {0} sa nevykreslil: {1}", bod.Cislo, exString)));
                 return;
             }
         }

@@ -137,8 +137,6 @@ namespace Imbo
 
             textBlock_patern = new TextBlock(dgnTextStyle, model);
 
-            TextBlockProperties TBProperties = new TextBlockProperties(model);
-
             // Only a template for CreateElement; its "Patern" text never appears in a label.
             TextBlock tb_forPatern = new TextBlock(model);
             tb_forPatern.SetProperties(new TextBlockProperties(model));
@@ -169,16 +167,15 @@ namespace Imbo
                 // Every label shares this origin and differs only in justification and level.
                 textBlock_patern.SetUserOrigin(point);
 
-                ParagraphProperties paragraphPropertiesForRightAlignment = new ParagraphProperties(model);
+                ParagraphProperties paragraphProperties = new ParagraphProperties(model);
                 // With CenterTop, the top centre of the text sits on the point, so the numbers
                 // hang below it.
-                paragraphPropertiesForRightAlignment.Justification = TextElementJustification.CenterTop;
-                textBlock_patern.SetParagraphPropertiesForAdd(paragraphPropertiesForRightAlignment);
+                paragraphProperties.Justification = TextElementJustification.CenterTop;
+                textBlock_patern.SetParagraphPropertiesForAdd(paragraphProperties);
 
                 // Keeps the last four digits and drops leading zeros. For example, 1234567 gives
                 // "4567" and 120005 gives "5". A negative number keeps its sign.
-                long temp_cislo = bod.Cislo % 10000;
-                string text = temp_cislo.ToString();
+                string text = (bod.Cislo % 10000).ToString();
                 InsertText(text);
                 // One setter serves all labels; colour and level are each reset before every
                 // Apply.
@@ -200,8 +197,8 @@ namespace Imbo
 
                 // The Z and H labels both use CenterBaseline at the same origin, so they coincide
                 // and are told apart only by level.
-                paragraphPropertiesForRightAlignment.Justification = TextElementJustification.CenterBaseline;
-                textBlock_patern.SetParagraphPropertiesForAdd(paragraphPropertiesForRightAlignment);
+                paragraphProperties.Justification = TextElementJustification.CenterBaseline;
+                textBlock_patern.SetParagraphPropertiesForAdd(paragraphProperties);
                 // N2 gives two decimals with a group separator. For example, 1234.5 gives
                 // "1,234.50".
                 text = bod.Z.ToString("N2", CultureInfo.InvariantCulture);
@@ -216,8 +213,8 @@ namespace Imbo
                 // Written only when the line had a fifth field.
                 if (bod.H_valid)
                 {
-                    paragraphPropertiesForRightAlignment.Justification = TextElementJustification.CenterBaseline;
-                    textBlock_patern.SetParagraphPropertiesForAdd(paragraphPropertiesForRightAlignment);
+                    paragraphProperties.Justification = TextElementJustification.CenterBaseline;
+                    textBlock_patern.SetParagraphPropertiesForAdd(paragraphProperties);
                     text = bod.H.ToString("N2", CultureInfo.InvariantCulture);
                     InsertText(text);
                     patternPropertiesSetter.SetColor(imbo_color_h);
@@ -230,8 +227,7 @@ namespace Imbo
             }
             catch (Exception ex)
             {
-                string exString = ex.Message;
-                NotificationManager.OutputMessage(new NotifyMessageDetails(OutputMessagePriority.Error, string.Format("IMBO: bod {0} sa nevykreslil: {1}", bod.Cislo, exString)));
+                NotificationManager.OutputMessage(new NotifyMessageDetails(OutputMessagePriority.Error, string.Format("IMBO: bod {0} sa nevykreslil: {1}", bod.Cislo, ex.Message)));
                 return;
             }
         }

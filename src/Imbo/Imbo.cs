@@ -50,18 +50,16 @@ namespace Imbo
 
         public void UkazVerziu(string unparsed)
         {
-            NotificationManager.OutputMessage(new NotifyMessageDetails(OutputMessagePriority.Info, "IMBO verzia " + Verzia, "", 0, OutputMessageAlert.Dialog))
-            ;
+            NotificationManager.OutputMessage(new NotifyMessageDetails(OutputMessagePriority.Info, "IMBO verzia " + Verzia, "", 0, OutputMessageAlert.Dialog));
         }
 
         public void Import(string unparsed)
         {
             try
             {
-                string dXY_str = unparsed;
                 // The key-in argument scales text height and width. For example, "0.5" halves
                 // them. A missing or invalid argument gives 1.0.
-                if (!Double.TryParse(unparsed, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out double dXY))
+                if (!Double.TryParse(unparsed, NumberStyles.Float, CultureInfo.InvariantCulture, out double dXY))
                     dXY = 1.0;
                 if (!Nacitanie.VyberSubor())
                 {

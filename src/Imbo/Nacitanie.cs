@@ -44,7 +44,7 @@ namespace Imbo
 
         public static bool VyberSubor()
         {
-            string activeFileName = Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnFile().GetFileName();
+            string activeFileName = Session.Instance.GetActiveDgnFile().GetFileName();
             openFileDialog1 = new OpenFileDialog();
             // Opens in the folder of the active drawing.
             openFileDialog1.InitialDirectory = Path.GetDirectoryName(activeFileName);

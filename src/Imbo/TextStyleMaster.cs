@@ -13,7 +13,7 @@ namespace Imbo
         /// <returns></returns>
         public static DgnTextStyle GetTextStyle(string textStyleName)
         {
-            DgnFile df = Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnFile();
+            DgnFile df = Session.Instance.GetActiveDgnFile();
             TextStyleCollection tsc = df.GetTextStyles();
 
             foreach (DgnTextStyle ts in tsc)
@@ -37,7 +37,7 @@ namespace Imbo
                         // returned.
                         ts.Add(df);
                         // Also makes the style the active file's current text settings.
-                        DgnTextStyle.ReplaceSettings(ts, Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel().GetDgnFile());
+                        DgnTextStyle.ReplaceSettings(ts, Session.Instance.GetActiveDgnModel().GetDgnFile());
                         return ts;
                     }
                 }

@@ -12,14 +12,14 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>The jobs, through the add-in as the host loads it, with the stand-ins in stubs/ as the host.</summary>
-public class JobTests
+/// <summary>The key-ins, through the add-in as the host loads it, with the stand-ins in stubs/ as the host.</summary>
+public class AddInTests
 {
     static readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "imbo-tests")).FullName;
     static readonly string pointsFile = Path.Combine(folder, "body.txt");
     readonly DgnModel model;
 
-    public JobTests()
+    public AddInTests()
     {
         Session.Instance = new Session(Path.Combine(folder, "design.dgn"));
         model = Session.Instance.GetActiveDgnModel();
@@ -211,7 +211,7 @@ public class JobTests
 }
 
 /// <summary>The parsing and configuration rules that the import rests on.</summary>
-public class RuleTests
+public class ParsingAndConfigurationTests
 {
     [Theory]
     [InlineData("12  100,5\t \t200 300", true, 100.5, false, 0)]
